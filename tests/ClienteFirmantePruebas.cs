@@ -112,7 +112,7 @@ certmgr -add -c My Caducado.cer
 		{
 			public readonly string Salida = Path.Combine(Carpeta, Guid.NewGuid().ToString("N"));
 			public readonly List<string> Lineas = new List<string>();
-			readonly string url;
+			public readonly string Url;
 			readonly Process proceso = new Process();
 
 			public Servidor(string documento, params string[] opciones)
@@ -123,7 +123,7 @@ certmgr -add -c My Caducado.cer
 				libre.Start();
 				int puerto = ((IPEndPoint)libre.LocalEndpoint).Port;
 				libre.Stop();
-				this.url = "http://127.0.0.1:" + puerto + "/";
+				this.Url = "http://127.0.0.1:" + puerto + "/";
 				string argumentos = Path.Combine(Raiz, "stubs/servidor.py") + " " + puerto + " documento.xml" + string.Concat(opciones.Select(o => " \"" + o + "\""));
 				this.proceso.StartInfo = new ProcessStartInfo("python3", argumentos);
 				this.proceso.StartInfo.WorkingDirectory = Salida;
@@ -148,12 +148,7 @@ certmgr -add -c My Caducado.cer
 
 			public Form Ventana(string certificado, params string[] argumentos)
 			{
-				return ClienteFirmantePruebas.Ventana(certificado, new[] { "XmlUrl=" + url + "xml", "UploadUrl=" + url + "subir" }.Concat(argumentos).ToArray());
-			}
-
-			public string Url(string ruta)
-			{
-				return url + ruta;
+				return ClienteFirmantePruebas.Ventana(certificado, new[] { "XmlUrl=" + Url + "xml", "UploadUrl=" + Url + "subir" }.Concat(argumentos).ToArray());
 			}
 
 			public string[] Firmados
@@ -200,7 +195,7 @@ certmgr -add -c My Caducado.cer
 			File.WriteAllText(Path.Combine(Carpeta, "credenciales.xml"), "<Credencial><Usuario>firmante</Usuario></Credencial>");
 			using (Servidor servidor = new Servidor(Documento, "--credenciales", Path.Combine(Carpeta, "credenciales.xml")))
 			{
-				Form ventana = servidor.Ventana("Firmante Uno", "CredencialUrl=" + servidor.Url("credenciales"));
+				Form ventana = servidor.Ventana("Firmante Uno", "CredencialUrl=" + servidor.Url + "credenciales");
 				X509Certificate2 certificado = (X509Certificate2)Lista(ventana, "lstCertificados").First(i => i.Selected).Tag;
 				Assert.True(Firmar(ventana));
 
