@@ -24,7 +24,6 @@ namespace telvevel.ejemplo
 				typeof(ClienteFirmante).GetProperty(argumento.Substring(0, igual)).SetValue(cliente, argumento.Substring(igual + 1), null);
 			}
 			Button firmar = new Button();
-			firmar.Name = "Firmar";
 			firmar.Text = "Firmar";
 			firmar.Location = new Point(16, 300);
 			firmar.Click += delegate { Console.WriteLine("executeFirmar: " + cliente.executeFirmar()); };
