@@ -33,7 +33,9 @@ namespace telvevel.pruebas
 			Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Carpeta, "config"));
 			File.WriteAllText(Path.Combine(Carpeta, "almacen.sh"), @"set -e
 for n in Uno Dos; do
-	openssl req -x509 -newkey rsa:2048 -nodes -keyout $n.key -out $n.pem -days 30 -subj ""/CN=Firmante $n""
+	# Mono drops a private key whose exponent has a leading zero byte: make another
+	until openssl req -x509 -newkey rsa:2048 -nodes -keyout $n.key -out $n.pem -days 30 -subj ""/CN=Firmante $n"" &&
+		[ $(openssl rsa -in $n.key -noout -text | awk '/^[a-z]/{f=/^privateExponent/;next} f' | tr -dc 0-9a-f | wc -c) -ge 512 ]; do :; done
 	openssl x509 -in $n.pem -outform DER -out $n.cer
 	openssl pkcs12 -export -in $n.pem -inkey $n.key -out $n.pfx -passout pass:CLAVE -legacy
 	certmgr -add -c -p CLAVE My $n.pfx
