@@ -266,7 +266,7 @@ namespace telvevel.cliente
 					for(int c = 0; c < partes.Length; c++)
 					{
 						string cadena = partes[c];	
-						if(cadena != null && cadena.Trim().Substring(0, 3) == "CN=")
+						if(cadena != null && cadena.Trim().StartsWith("CN=", StringComparison.Ordinal))
 						{
 							nombre = cadena.Trim().Substring(3);
 							break;
@@ -280,6 +280,7 @@ namespace telvevel.cliente
 					this.lstCertificados.Items.Add(item);
 				}
 			}
+			store.Close();
 		}
 		private X509Certificate2 GetCertificado()
 		{
@@ -383,7 +384,7 @@ namespace telvevel.cliente
 							string par = pares[i];
 							if(par != null)
 							{
-								string[] valor = par.Split('=');
+								string[] valor = par.Split(new char[]{'='}, 2);
 								if(valor != null && valor.Length > 1)
 								{
 									if(valor[0] != null && valor[0].Trim().ToLower().Equals("dom"))
@@ -495,10 +496,11 @@ namespace telvevel.cliente
 		private XmlDocument GetXMLCredeciales(X509Certificate2 certificado, System.Net.Cookie cookie)
 		{
 			XmlDocument ret = null;
+			System.Net.HttpWebResponse response = null;
 			try
 			{
 				string url = CredencialUrl;
-				System.Net.HttpWebResponse response = vcglock.common.http.HTTPUpload.UploadData(url, 
+				response = vcglock.common.http.HTTPUpload.UploadData(url, 
 					new vcglock.common.http.HTTPUploadContent[]{}, getCredenciales(url), cookie, Authorization);
 				if(response.StatusCode == System.Net.HttpStatusCode.OK)
 				{
@@ -508,6 +510,14 @@ namespace telvevel.cliente
 			catch(System.Exception ex)
 			{
 				var logMsg = ex.ToString();
+				throw new System.Exception("Error al obtener credenciales" ,ex);
+			}
+			finally
+			{
+				if(response != null)
+				{
+					response.Close();
+				}
 			}
 			return ret;
 		}

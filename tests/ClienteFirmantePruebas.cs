@@ -33,9 +33,10 @@ namespace telvevel.pruebas
 			Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Carpeta, "config"));
 			File.WriteAllText(Path.Combine(Carpeta, "almacen.sh"), @"set -e
 for n in Uno Dos; do
-	# Mono drops a private key whose exponent has a leading zero byte: make another
+	# Mono drops a private key whose private exponent, exponent1, exponent2 or coefficient has a leading zero byte: make another
 	until openssl req -x509 -newkey rsa:2048 -nodes -keyout $n.key -out $n.pem -days 30 -subj ""/CN=Firmante $n"" &&
-		[ $(openssl rsa -in $n.key -noout -text | awk '/^[a-z]/{f=/^privateExponent/;next} f' | tr -dc 0-9a-f | wc -c) -ge 512 ]; do :; done
+		openssl rsa -in $n.key -noout -text | awk '/^[a-z]/{f=$1} /^ /{gsub(/[^0-9a-f]/,""""); l[f]+=length}
+			END{exit !(l[""privateExponent:""]>=512 && l[""exponent1:""]>=256 && l[""exponent2:""]>=256 && l[""coefficient:""]>=256)}'; do :; done
 	openssl x509 -in $n.pem -outform DER -out $n.cer
 	openssl pkcs12 -export -in $n.pem -inkey $n.key -out $n.pfx -passout pass:CLAVE -legacy
 	certmgr -add -c -p CLAVE My $n.pfx
@@ -209,6 +210,10 @@ certmgr -add -c My Caducado.cer
 				Assert.True(firma.CheckSignature(certificado, true));
 				Assert.Equal(new[] { "#DocFirmar", "#Credenciales" }, firma.SignedInfo.References.Cast<Reference>().Select(r => r.Uri));
 				Assert.Equal("firmante", firma.GetIdElement(firmado, "Credenciales").InnerText);
+
+				// Sin las credenciales no firma
+				Assert.False(Firmar(servidor.Ventana("Firmante Uno", "CredencialUrl=" + servidor.Url + "noexiste")));
+				Assert.Single(servidor.Firmados);
 			}
 		}
 
