@@ -436,10 +436,9 @@ namespace telvevel.cliente
 			{
 				xmlDoc = vcglock.common.xml.XMLUtils.ReadXmlDocument(new System.Uri(url), getCredenciales(url));
 			}
-			catch(XmlException e)
+			catch(XmlException)
 			{
 				xmlDoc = null;
-				var logMsg = e.ToString();
 				throw new System.Exception("El CA del certificado seleccionado no es valido.");
 			}
 			return xmlDoc;
@@ -509,7 +508,6 @@ namespace telvevel.cliente
 			}
 			catch(System.Exception ex)
 			{
-				var logMsg = ex.ToString();
 				throw new System.Exception("Error al obtener credenciales" ,ex);
 			}
 			finally
