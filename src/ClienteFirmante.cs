@@ -492,7 +492,7 @@ namespace telvevel.cliente
 		 * Este metodo hace una solicitud mediante POST al servicio 
 		 * de descarga de credenciales
 		 */
-		private XmlDocument GetXMLCredeciales(X509Certificate2 certificado, System.Net.Cookie cookie)
+		private XmlDocument GetXMLCredenciales(X509Certificate2 certificado, System.Net.Cookie cookie)
 		{
 			XmlDocument ret = null;
 			System.Net.HttpWebResponse response = null;
@@ -588,7 +588,7 @@ namespace telvevel.cliente
 					XmlDocument xmlcredenciales = null;
 					if(CredencialUrl != null)
 					{
-						xmlcredenciales = this.GetXMLCredeciales(certificado, cookie);
+						xmlcredenciales = this.GetXMLCredenciales(certificado, cookie);
 					}
 
 					progresoDialog.SetMessage("Firmando Documento XML...");
