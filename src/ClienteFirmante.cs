@@ -33,8 +33,8 @@ namespace telvevel.cliente
 		private System.Windows.Forms.Label label1;
 		private System.Windows.Forms.ListView lstCertificados;
 		private System.Windows.Forms.ListView lstDatosCertificado;
-		private System.Windows.Forms.ColumnHeader Serie;
-		private System.Windows.Forms.ColumnHeader Proveedor;
+		private System.Windows.Forms.ColumnHeader Clave;
+		private System.Windows.Forms.ColumnHeader Valor;
 		private System.ComponentModel.IContainer components;
 		
 		private string _xmlUrl = "";
@@ -158,8 +158,8 @@ namespace telvevel.cliente
 			this.lstCertificados = new System.Windows.Forms.ListView();
 			this.label1 = new System.Windows.Forms.Label();
 			this.lstDatosCertificado = new System.Windows.Forms.ListView();
-			this.Serie = new System.Windows.Forms.ColumnHeader();
-			this.Proveedor = new System.Windows.Forms.ColumnHeader();
+			this.Clave = new System.Windows.Forms.ColumnHeader();
+			this.Valor = new System.Windows.Forms.ColumnHeader();
 			this.SuspendLayout();
 			// 
 			// imageList1
@@ -194,8 +194,8 @@ namespace telvevel.cliente
 			// lstDatosCertificado
 			// 
 			this.lstDatosCertificado.Columns.AddRange(new System.Windows.Forms.ColumnHeader[] {
-            this.Serie,
-            this.Proveedor});
+            this.Clave,
+            this.Valor});
 			this.lstDatosCertificado.Font = new System.Drawing.Font("Arial", 8.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((System.Byte)(0)));
 			this.lstDatosCertificado.FullRowSelect = true;
 			this.lstDatosCertificado.GridLines = true;
@@ -206,15 +206,15 @@ namespace telvevel.cliente
 			this.lstDatosCertificado.UseCompatibleStateImageBehavior = false;
 			this.lstDatosCertificado.View = System.Windows.Forms.View.Details;
 			// 
-			// Serie
+			// Clave
 			// 
-			this.Serie.Text = "Key";
-			this.Serie.Width = 125;
+			this.Clave.Text = "Key";
+			this.Clave.Width = 125;
 			// 
-			// Proveedor
+			// Valor
 			// 
-			this.Proveedor.Text = "Value";
-			this.Proveedor.Width = 439;
+			this.Valor.Text = "Value";
+			this.Valor.Width = 439;
 			// 
 			// ClienteFirmante
 			// 
